@@ -91,7 +91,7 @@ namespace DalviTra
 
         private List<PresentationGroupDbModel> QueryGroups(string where, params object[] values)
         {
-            return Query("SELECT id, parent_id, group_name, update_time FROM presentation_group WHERE " + where + " ORDER BY id", r => new PresentationGroupDbModel
+            return Query("SELECT id, parent_id, group_name, update_time FROM presentation_group WHERE " + where + " ORDER BY update_time DESC, rowid DESC", r => new PresentationGroupDbModel
             {
                 id = r.GetInt32(0),
                 parent_id = r.GetInt32(1),
@@ -102,7 +102,7 @@ namespace DalviTra
 
         private List<PresentationDbModel> QueryFiles(string where, params object[] values)
         {
-            return Query("SELECT sid, name, size, version, group_id, unzip_path, resource, update_time FROM presentation WHERE " + where + " ORDER BY rowid", r => new PresentationDbModel
+            return Query("SELECT sid, name, size, version, group_id, unzip_path, resource, update_time FROM presentation WHERE " + where + " ORDER BY update_time DESC, rowid DESC", r => new PresentationDbModel
             {
                 sid = r.GetString(0),
                 name = r.GetString(1),

@@ -340,7 +340,7 @@ namespace DalviTra.Courseware
         }
 
         /// <summary>
-        /// 课件夹在前；无表头时保持数据库顺序，0 名称、1 更新时间、2 大小
+        /// 课件夹在前；无表头时保持数据库顺序（新的在前），0 名称、1 更新时间、2 大小
         /// </summary>
         private IEnumerable<ICousewareItem> Sorted(IEnumerable<ICousewareItem> items)
         {

@@ -28,7 +28,10 @@ namespace DalviTra.Tests
             CloudClient.BaseUrl = Environment.GetEnvironmentVariable("CLOUD_URL") ?? "http://127.0.0.1:3900";
             UserInfo.UserId = Guid.NewGuid().ToString("N");
             UserInfo.IfLogin = true;
-            dialog.IsShowChangedEvent = null;
+            vm.PageSize = -1;
+            vm.PageIndex = -1;
+            vm.CancelCommand.Execute(null);
+            dialog.IsShow = false;
             var root = vm.CreateDefaultFolder(-1000, "");
             root.id = 0;
             vm.CurrentPresentationGroup = root;
