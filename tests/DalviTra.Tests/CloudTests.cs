@@ -25,7 +25,7 @@ namespace DalviTra.Tests
         public void RefreshPullsWhatAnotherDeviceAdded()
         {
             CloudClient.Add("groups", new JObject { ["id"] = UserInfo.UserId + "-7", ["group_id"] = 7, ["parent_id"] = 0, ["group_name"] = "remote", ["update_time"] = 1, ["state"] = 0 });
-            CloudClient.Add("presentations", new JObject { ["id"] = "remote-file", ["group_id"] = 0, ["name"] = "lesson", ["size"] = 3, ["version"] = 2, ["resource"] = "", ["update_time"] = 1, ["state"] = 0 });
+            CloudClient.Add("presentations", new JObject { ["id"] = UserInfo.UserId + "-file", ["group_id"] = 0, ["name"] = "lesson", ["size"] = 3, ["version"] = 2, ["resource"] = "", ["update_time"] = 1, ["state"] = 0 });
             vm.RefreshCommand.Execute(null);
             WaitFor(() => Names().SequenceEqual(new[] { "remote", "lesson" }));
         }
