@@ -96,6 +96,8 @@ namespace DalviTra
                 HomeEvents.OpenLocalPresentation,
                 HomeEvents.OpenFromOuterQJ,
                 HomeEvents.OpenFromOuterPPT,
+                HomeEvents.DropPPTFile,
+                HomeEvents.DropPDFFile,
                 HomeEvents.GotoHomeWindow,
                 CommonEvents.CoursewareEditOperation,
                 CommonEvents.CoursewareEditRecover,
@@ -207,6 +209,8 @@ namespace DalviTra
                     AddOutsideQJ(str0);
                     break;
                 case HomeEvents.OpenFromOuterPPT:
+                case HomeEvents.DropPPTFile:
+                case HomeEvents.DropPDFFile:
                     string str1 = msg.data as string;
                     AddOutsidePPT(str1);
                     break;

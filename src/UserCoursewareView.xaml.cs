@@ -49,6 +49,12 @@ namespace DalviTra
                 }
 
             });
+            MessengerHelper.Register(this, HomeEvents.CoursewareListItemMakeIntoView, (MsgBase msg) =>
+            {
+                int index = (int)msg.data;
+                if (index >= 0 && index < listView.Items.Count)
+                    listView.ScrollIntoView(listView.Items[index]);
+            });
 
         }
 
