@@ -49,11 +49,6 @@ namespace DalviTra
         private int sortIndex;
         private long updateTime;
 
-        public new void RaisePropertyChanged(string propertyName)
-        {
-            base.RaisePropertyChanged(propertyName);
-        }
-
         public bool IsNew { get { return isNew; } set { Set(ref isNew, value); } }
         public bool IsSelect { get { return isSelect; } set { Set(ref isSelect, value); } }
         public int SortIndex { get { return sortIndex; } set { Set(ref sortIndex, value); } }

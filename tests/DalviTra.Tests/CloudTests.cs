@@ -56,6 +56,20 @@ namespace DalviTra.Tests
         }
 
         [Fact]
+        public void WithoutTheCloudTheLocalListStaysAndChangesAreRefused()
+        {
+            var file = NewFile("a");
+            CloudClient.BaseUrl = "http://127.0.0.1:9";
+            vm.RefreshPresentationItemList(true);
+            Assert.Equal(new[] { "a" }, Names());
+            vm.SyncCommand.Execute(file);
+            WaitFor(() => !file.PlaySyncIcon);
+            Assert.Equal(0, file.version);
+            vm.NewFolderCommand.Execute(null);
+            Assert.Equal(new[] { "a" }, Names());
+        }
+
+        [Fact]
         public void SyncToTheSchoolLibraryUploadsFirstAndSharesTheResource()
         {
             var file = NewFile("lesson");

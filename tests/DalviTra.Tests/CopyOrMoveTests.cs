@@ -64,11 +64,13 @@ namespace DalviTra.Tests
         [Fact]
         public void NewFolderThatTheCloudRefusesShowsTheMessageAndLeavesTheTree()
         {
+            string tip = null;
+            TipManager.TipShown += text => tip = text;
             Open(DialogActionType.Move);
             CloudClient.BaseUrl = "http://127.0.0.1:9";
             dialog.NewFolderClick.Execute(null);
             Assert.Empty(dialog.PresentationGroups[0].groupList);
-            Assert.False(string.IsNullOrEmpty(TipManager.LastTip));
+            Assert.False(string.IsNullOrEmpty(tip));
         }
     }
 }

@@ -52,6 +52,16 @@ namespace DalviTra.Tests
         }
 
         [Fact]
+        public void DoubleClickOpensAFolder()
+        {
+            var folder = NewFolder("folder");
+            vm.LeftClickCommand.Execute(folder);
+            System.Threading.Thread.Sleep(50);
+            vm.LeftClickCommand.Execute(folder);
+            Assert.Equal(((ICoursewareFolder)folder).id, vm.CurrentPresentationGroup.id);
+        }
+
+        [Fact]
         public void UpAndDownWrapAround()
         {
             NewFile("a");
