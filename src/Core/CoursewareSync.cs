@@ -50,7 +50,7 @@ namespace DalviTra.Core
             if (item is ICoursewareFolder folder)
             {
                 collection = "groups";
-                id = UserInfoId(folder.id);
+                id = GroupRecordId(folder.id);
                 record = new JObject { ["group_id"] = folder.id, ["parent_id"] = folder.parent_id, ["group_name"] = folder.group_name };
             }
             else
@@ -129,7 +129,7 @@ namespace DalviTra.Core
             }
         }
 
-        private static string UserInfoId(int groupId)
+        private static string GroupRecordId(int groupId)
         {
             return DalviTra.Module.Core.UserInfo.UserId + "-" + groupId;
         }
