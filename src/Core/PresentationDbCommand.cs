@@ -22,6 +22,8 @@ namespace DalviTra
             "CREATE TABLE IF NOT EXISTS presentation_group (id INTEGER PRIMARY KEY, parent_id INTEGER, group_name TEXT, update_time INTEGER, state INTEGER);" +
             "CREATE TABLE IF NOT EXISTS presentation (sid TEXT PRIMARY KEY, name TEXT, size INTEGER, version INTEGER, group_id INTEGER, unzip_path TEXT, resource TEXT, update_time INTEGER, state INTEGER);";
 
+        private static readonly HashSet<string> created = new HashSet<string>();
+
         public PresentationDbCommand(UserCoursewareBaseVM owner)
         {
         }
@@ -123,12 +125,20 @@ namespace DalviTra
         private List<T> Query<T>(string sql, Func<SqliteDataReader, T> read, params object[] values)
         {
             Directory.CreateDirectory(DbFolder);
-            using (var connection = new SqliteConnection("Data Source=" + Path.Combine(DbFolder, (UserInfo.UserId ?? "") + ".db")))
+            string file = Path.Combine(DbFolder, (UserInfo.UserId ?? "") + ".db");
+            using (var connection = new SqliteConnection("Data Source=" + file))
             {
                 connection.Open();
                 var command = connection.CreateCommand();
-                command.CommandText = Schema;
-                command.ExecuteNonQuery();
+                lock (created)
+                {
+                    // 每个数据库文件只建一次表
+                    if (created.Add(file))
+                    {
+                        command.CommandText = Schema;
+                        command.ExecuteNonQuery();
+                    }
+                }
                 command.CommandText = sql;
                 for (int i = 0; i < values.Length; i++)
                 {
