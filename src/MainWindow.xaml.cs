@@ -46,6 +46,8 @@ namespace DalviTra
             };
             MessengerHelper.Register(this, CommonEvents.EndCoursewareEditName, msg =>
                 (Keyboard.FocusedElement as UIElement)?.MoveFocus(new TraversalRequest(FocusNavigationDirection.Next)));
+            MessengerHelper.Register(this, CommonEvents.Compent_Show, msg => MessengerHelper.Send(CommonEvents.CoursewareEditOperation, msg.data));
+            MessengerHelper.Register(this, CommonEvents.Compent_Close, msg => MessengerHelper.Send(CommonEvents.CoursewareEditRecover, msg.data));
             PreviewKeyDown += (sender, e) =>
             {
                 if (!(e.OriginalSource is TextBox))
@@ -65,9 +67,14 @@ namespace DalviTra
             Loaded += (sender, e) =>
             {
                 string[] args = System.Environment.GetCommandLineArgs();
-                if (args.Length > 1)
+                var type = args.Length > 1 ? FileManager.GetFileType(args[1]) : FileManager.LocalFileType.Unknown;
+                if (type == FileManager.LocalFileType.DalviTra)
                 {
-                    MessengerHelper.Send(FileManager.GetFileType(args[1]) == FileManager.LocalFileType.PPT ? HomeEvents.OpenFromOuterPPT : HomeEvents.OpenFromOuterQJ, args[1]);
+                    MessengerHelper.Send(HomeEvents.OpenFromOuterQJ, args[1]);
+                }
+                else if (type == FileManager.LocalFileType.PPT || type == FileManager.LocalFileType.PDFFile)
+                {
+                    MessengerHelper.Send(HomeEvents.OpenFromOuterPPT, args[1]);
                 }
             };
         }

@@ -287,6 +287,13 @@ namespace DalviTra
         /// wheel step. Scrolling down always hides the title. It reappears only on an upward step
         /// taken while already at the top.
         /// </summary>
+        private void PageSize_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            // The size goes first: only PageIndex's setter reloads the list.
+            UserCoursewareVM.Instance.PageSize = (int)((ComboBox)sender).SelectedItem;
+            UserCoursewareVM.Instance.PageIndex = 1;
+        }
+
         private void ListView_OnPreviewMouseWheel(object sender, MouseWheelEventArgs e)
         {
             ScrollViewer scroll = FindVisualChild<ScrollViewer>(listView);

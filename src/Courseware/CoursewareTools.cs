@@ -68,7 +68,14 @@ namespace DalviTraTools.Courseware
                 {
                     error = e.Message;
                 }
-                DispatcherHelper.BeginInvoke(() => done?.Invoke(error == null, error, file));
+                DispatcherHelper.BeginInvoke(() =>
+                {
+                    if (error != null)
+                    {
+                        TipManager.Tips(error);
+                    }
+                    done?.Invoke(error == null, error, file);
+                });
             });
         }
     }

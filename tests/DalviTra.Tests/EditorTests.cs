@@ -69,6 +69,17 @@ namespace DalviTra.Tests
         }
 
         [Fact]
+        public void AnImportThatCannotBeUnpackedShowsItsError()
+        {
+            string bad = Path.Combine(folder, "bad.zip");
+            File.WriteAllText(bad, "not a zip");
+            string error = null;
+            new InputCoursewareManager(vm).AddPresentationFromOutside(bad, vm.CurrentPresentationGroup, "bad", (success, msg, data) => error = msg, true);
+            WaitFor(() => error != null);
+            Assert.Equal(error, TipManager.LastTip);
+        }
+
+        [Fact]
         public void ExportWritesThePackage()
         {
             var file = NewFile("lesson");
