@@ -247,16 +247,7 @@ namespace DalviTra.Courseware
         {
             if (SelectItem is ICoursewareFile file)
             {
-                syncHelper.Copy(file, folder, (success, data, msg) =>
-                {
-                    if (!success)
-                    {
-                        TipManager.Tips(msg);
-                        return;
-                    }
-                    RefreshWithInsert(data);
-                    data.IsNew = true;
-                });
+                syncHelper.Copy(file, folder, (success, data, msg) => ShowAdded(success, msg, data));
             }
         }
 
@@ -322,16 +313,21 @@ namespace DalviTra.Courseware
 
         private void Add(ICousewareItem item)
         {
-            new CoursewareSyncManager(owner).SyncAdd(item, (success, msg) =>
+            new CoursewareSyncManager(owner).SyncAdd(item, (success, msg) => ShowAdded(success, msg, item));
+        }
+
+        /// <summary>
+        /// 新项存好后插入列表并进入改名；失败时只提示
+        /// </summary>
+        private void ShowAdded(bool success, string msg, ICousewareItem item)
+        {
+            if (!success)
             {
-                if (!success)
-                {
-                    TipManager.Tips(msg);
-                    return;
-                }
-                RefreshWithInsert(item);
-                item.IsNew = true;
-            });
+                TipManager.Tips(msg);
+                return;
+            }
+            RefreshWithInsert(item);
+            item.IsNew = true;
         }
 
         private int IndexOf(ICousewareItem item)
