@@ -282,11 +282,6 @@ namespace DalviTra
             return null;
         }
 
-        /// <summary>
-        /// The preview event runs before the scroll, so VerticalOffset is the value before this
-        /// wheel step. Scrolling down always hides the title. It reappears only on an upward step
-        /// taken while already at the top.
-        /// </summary>
         private void PageSize_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             // The size goes first: only PageIndex's setter reloads the list.
@@ -294,6 +289,11 @@ namespace DalviTra
             UserCoursewareVM.Instance.PageIndex = 1;
         }
 
+        /// <summary>
+        /// The preview event runs before the scroll, so VerticalOffset is the value before this
+        /// wheel step. Scrolling down always hides the title. It reappears only on an upward step
+        /// taken while already at the top.
+        /// </summary>
         private void ListView_OnPreviewMouseWheel(object sender, MouseWheelEventArgs e)
         {
             ScrollViewer scroll = FindVisualChild<ScrollViewer>(listView);
