@@ -111,9 +111,9 @@ namespace DalviTra
         }
 
         /// <summary>
-        /// The first switch runs whether or not the view is shown: logout clears the path, and
-        /// GotoHomeWindow imports. Every event in the second switch is dropped while the view is
-        /// hidden.
+        /// The first switch runs whether or not the view is shown: logout clears the path and makes
+        /// the root current, and GotoHomeWindow imports. Every event in the second switch is
+        /// dropped while the view is hidden.
         /// </summary>
         public override void ProcessEvent(MsgBase msg)
         {
@@ -122,6 +122,7 @@ namespace DalviTra
             {
                 case LoginEvents.Logout:
                     ClearPath();
+                    CurrentPresentationGroup = rootGroup;
                     break;
                 case HomeEvents.GotoHomeWindow:
                     // The payload is an object array: file name for FileManager.GetTempPath,
