@@ -76,7 +76,7 @@ namespace DalviTra
                             // The chosen folder is passed back to the sender through the message's
                             // own callback.
                             msg.callBack?.Invoke(folder);
-                        }, msg.tag != null ? (msg.tag as  List<int>):null);
+                        }, msg.tag as List<int>);
                     }
                     break;
             }
@@ -340,11 +340,11 @@ namespace DalviTra
                     // With no root, the name is compared against "".
                     if (item.IfGroup && item.NameText != rootGroupName)
                     {
-                        ICoursewareFolder groups = (ICoursewareFolder)item;
+                        ICoursewareFolder folder = (ICoursewareFolder)item;
                         //课件集
-                        new CoursewareSyncManager(this).SyncNameChange(groups, (e) =>
+                        new CoursewareSyncManager(this).SyncNameChange(folder, (e) =>
                         {
-                            ((BaseModel)item).RaisePropertyChanged(nameof(groups.group_name));
+                            ((BaseModel)item).RaisePropertyChanged(nameof(folder.group_name));
                             item.IsNew = false;
                             RefreshPageList();
                         });
@@ -429,20 +429,20 @@ namespace DalviTra
         /// outermost call falls back to the root, so callers never get null. PresentationGroups
         /// must already hold the root, which Show adds; before that, indexing [0] throws.
         /// </summary>
-        ICoursewareFolder GetCurrentSelectGroup(ICoursewareFolder parentGoups=null)
+        ICoursewareFolder GetCurrentSelectGroup(ICoursewareFolder parentGroup=null)
         {
-            if (parentGoups == null)
+            if (parentGroup == null)
             {
-                parentGoups = PresentationGroups[0];
+                parentGroup = PresentationGroups[0];
             }
 
-            if (parentGoups.IsSelect)
+            if (parentGroup.IsSelect)
             {
-                return parentGoups;
+                return parentGroup;
             }
             else
             {
-                foreach (ICoursewareFolder item in parentGoups.groupList)
+                foreach (ICoursewareFolder item in parentGroup.groupList)
                 {
                     var group = GetCurrentSelectGroup(item);
                     if (null != group)
@@ -451,7 +451,7 @@ namespace DalviTra
                     }
                 }
             }
-            if (parentGoups != PresentationGroups[0])
+            if (parentGroup != PresentationGroups[0])
                 return null;
 
             else {

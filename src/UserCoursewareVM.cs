@@ -127,12 +127,12 @@ namespace DalviTra
                 case HomeEvents.GotoHomeWindow:
                     // The payload is an object array: file name for FileManager.GetTempPath,
                     // target folder, display name.
-                    var data0 = msg.data as object[];
-                    string str00 = data0[0] as string;
-                    ICoursewareFolder transMoveFolder = data0[1] as ICoursewareFolder;
-                    string name3 = data0[2] as string;
-                    InputCoursewareManager inputManager0 = new InputCoursewareManager(new UserCoursewareBaseVM());
-                    inputManager0.AddPresentationFromOutside(FileManager.GetTempPath(str00), transMoveFolder, name3, (success000, msg2, model) =>
+                    var data = msg.data as object[];
+                    string fileName = data[0] as string;
+                    ICoursewareFolder transMoveFolder = data[1] as ICoursewareFolder;
+                    string displayName = data[2] as string;
+                    InputCoursewareManager importManager = new InputCoursewareManager(new UserCoursewareBaseVM());
+                    importManager.AddPresentationFromOutside(FileManager.GetTempPath(fileName), transMoveFolder, displayName, (success, message, model) =>
                     {
                         // The import runs in any case. The visible list is only updated, and
                         // msg.callBack only invoked, when the new item belongs to the folder shown
@@ -179,8 +179,8 @@ namespace DalviTra
                         }
                         // The payload of CoursewareRefresh is the KeyEventArgs of a key press. Any
                         // other payload throws here.
-                        Key msg_key = ((KeyEventArgs)msg.data).Key;
-                        switch (msg_key)
+                        Key key = ((KeyEventArgs)msg.data).Key;
+                        switch (key)
                         {
                             case Key.Up:
                                 UpCommand.Execute(null);
@@ -206,29 +206,29 @@ namespace DalviTra
                     }
                     break;
                 case HomeEvents.OpenFromOuterQJ:
-                    string str0 = msg.data as string;
-                    AddOutsideQJ(str0);
+                    string packagePath = msg.data as string;
+                    AddOutsideQJ(packagePath);
                     break;
                 case HomeEvents.OpenFromOuterPPT:
                 case HomeEvents.DropPPTFile:
                 case HomeEvents.DropPDFFile:
-                    string str1 = msg.data as string;
-                    AddOutsidePPT(str1);
+                    string pptPath = msg.data as string;
+                    AddOutsidePPT(pptPath);
                     break;
                 case WindowMessageType.Restore:
                     RefreshPresentationItemList(true);
                     break;
                 case WindowMessageType.PresentationNameChange:
-                    string str2 = msg.data as string;
-                    string str3 = msg.tag as string;
+                    string newName = msg.data as string;
+                    string sid = msg.tag as string;
 
                     // The tag carries the file sid and data carries the new name. Every visible
                     // file with that sid is renamed.
                     foreach (var item in itemsManager.ItemList)
                     {
-                        if (item is ICoursewareFile model && model.sid == str3)
+                        if (item is ICoursewareFile model && model.sid == sid)
                         {
-                            model.NameText = str2;
+                            model.NameText = newName;
                         }
                     }
                     break;
@@ -1100,12 +1100,11 @@ namespace DalviTra
             get
             {
                 PresentationGroupDbModel group = new PresentationGroupDbModel();
-                ICoursewareFolder folder = group;
-                folder.id = 0;
-                folder.parent_id = -1000;
-                folder.IsExpanded = true;
-                folder.IsSelect = true;
-                folder.group_name = "我的课件";
+                group.id = 0;
+                group.parent_id = -1000;
+                group.IsExpanded = true;
+                group.IsSelect = true;
+                group.group_name = "我的课件";
                 return group;
             }
         }
@@ -1738,9 +1737,9 @@ namespace DalviTra
                         // Builds a new file from SchoolCoursewareBaseVM's default (-1), copies
                         // this file's data and resource onto it, then copies that. The tip reads
                         // the menu text followed by 成功 or 失败 and the message.
-                        itemsManager.CheckAndDoNotDownload(transModel, LoadingDialogVM.LoadingType.Sync, success1 =>
+                        itemsManager.CheckAndDoNotDownload(transModel, LoadingDialogVM.LoadingType.Sync, checkSuccess =>
                          {
-                             ICoursewareFile syncModel = (new SchoolCoursewareBaseVM().CreateDefaultFile(-1));
+                             ICoursewareFile syncModel = new SchoolCoursewareBaseVM().CreateDefaultFile(-1);
                              syncModel.SetData(transModel);
                              syncModel.resource = transModel.resource;
                              syncHelper.Copy(syncModel, null, (success, data, msg) =>
